@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows.Forms;
+using System.Xml;
+using EliteAddinHelper;
+using TIProIxvavoAddin;
+using TradeIdeas.ServerConnection;
+using TradeIdeas.TIProData;
+using TradeIdeas.TIProGUI;
+using Xunit;
+using Addin = TIProIxvavoAddin.TIProIxvavoAddin;
+
+// The add-in keeps static state and reads its working directory.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class AddinTests {
+    static readonly string Shipped = AppDomain.CurrentDomain.BaseDirectory;
+    static readonly string ShippedCommon = File.ReadAllText(Path.Combine(Shipped, "Common.xml"));
+
+    /// <summary>
+    /// Initializes an add-in in the folder of the shipped files, or, given commonXml, in a new folder where
+    /// it stands for Common.xml beside the shipped Ixvavo.xml.
+    /// </summary>
+    static EliteAddinInterface Initialize(int addinId, string commonXml = null) {
+        string folder = Shipped;
+        if (null != commonXml) {
+            folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            File.WriteAllText(Path.Combine(folder, "Common.xml"), commonXml);
+            File.Copy(Path.Combine(Shipped, "Ixvavo.xml"), Path.Combine(folder, "Ixvavo.xml"));
+        }
+        Directory.SetCurrentDirectory(folder);
+        EliteAddinInterface addin = new Addin();
+        Assert.True(addin.InitializeAddin(addinId, "user", "secret"));
+        return addin;
+    }
+
+    static WelcomeScreen Welcome(IntPtr handle) {
+        return Assert.IsType<WelcomeScreen>(Control.FromHandle(handle));
+    }
+
+    static string Page(WelcomeScreen welcome) {
+        return welcome.Controls.Find("Page", true)[0].Text;
+    }
+
+    [Fact]
+    public void InitializeReadsTheShippedFiles() {
+        Initialize(1);
+        Assert.Equal("GUI_LIB", GuiEnvironment.XmlConfig.Name);
+        Assert.Equal("HH:mm:ss MM/dd/yyyy", GuiEnvironment.AlertDateTimeFormat);
+        Assert.Equal(TimeSpan.FromHours(-5), ServerFormats.CurrentTimeZone.BaseUtcOffset);
+        ConnectionMaster master = GuiEnvironment.ConnectionMasters[""];
+        Assert.Equal(("user", "secret"), (master.LoginManager.Username, master.LoginManager.Password));
+        TcpIpConnectionFactory factory = Assert.IsType<TcpIpConnectionFactory>(master.ConnectionBase.ConnectionFactory);
+        Assert.Equal(("127.0.0.1", 8888), (factory.Host, factory.Port));
+    }
+
+    [Fact]
+    public void MalformedCommonXmlLeavesIxvavoXmlAndTheDefaults() {
+        WelcomeScreen welcome = Welcome(Initialize(1, "<CONFIG>").OpenWindow(IntPtr.Zero));
+        Assert.Null(GuiEnvironment.XmlConfig);
+        Assert.Equal("hh:mm:ss tt MM/dd/yyyy", GuiEnvironment.AlertDateTimeFormat);
+        Assert.Equal("http://www.scanner-server.example", Page(welcome));
+        Assert.Equal("127.0.0.1", Assert.IsType<TcpIpConnectionFactory>(welcome.ConnectionMaster.ConnectionBase.ConnectionFactory).Host);
+    }
+
+
+
+
+
+}
