@@ -64,8 +64,29 @@ public class AddinTests {
         Assert.Equal("127.0.0.1", Assert.IsType<TcpIpConnectionFactory>(welcome.ConnectionMaster.ConnectionBase.ConnectionFactory).Host);
     }
 
+    [Fact]
+    public void OpenWindowGivesAnEmbeddableWelcomeScreen() {
+        WelcomeScreen welcome = Welcome(Initialize(1).OpenWindow(IntPtr.Zero));
+        Assert.Equal((false, FormBorderStyle.None, DockStyle.Fill), (welcome.TopLevel, welcome.FormBorderStyle, welcome.Dock));
+        Assert.Equal("http://localhost/welcome.html", Page(welcome));
+        Assert.Same(GuiEnvironment.ConnectionMasters[""], welcome.ConnectionMaster);
+        Assert.False(welcome.UseTabInterface);
+
+        string debug = ShippedCommon.Replace("<WELCOME_DEBUG VALUE=\"false\"", "<WELCOME_DEBUG VALUE=\"true\"");
+        Assert.True(Welcome(Initialize(1, debug).OpenWindow(IntPtr.Zero)).UseTabInterface);
+    }
 
 
+    [Fact]
+    public void PickedSymbolReachesTheHostOnChannel3() {
+        Initialize(42);
+        var received = new List<(int, LinkerChannel, string)>();
+        Action<int, LinkerChannel, string> host = (addinId, channel, symbol) => received.Add((addinId, channel, symbol));
+        MessageManager.LinkerMessage += host;
+        GuiEnvironment.SymbolSelected("MSFT", "NASDAQ");
+        MessageManager.LinkerMessage -= host;
+        Assert.Equal(new[] { (42, LinkerChannel.Channel3, "MSFT") }, received);
+    }
 
 
 }
