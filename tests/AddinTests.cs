@@ -76,6 +76,20 @@ public class AddinTests {
         Assert.True(Welcome(Initialize(1, debug).OpenWindow(IntPtr.Zero)).UseTabInterface);
     }
 
+    [Fact]
+    public void LayoutIsSavedAndRestored() {
+        EliteAddinInterface addin = Initialize(1);
+        const string two = "<LAYOUT><WINDOW TYPE=\"AlertForm\" X=\"10\" Y=\"20\" WIDTH=\"300\" HEIGHT=\"200\" />"
+            + "<WINDOW TYPE=\"TopListForm\" X=\"50\" Y=\"60\" WIDTH=\"400\" HEIGHT=\"250\" /></LAYOUT>";
+        Assert.True(addin.LoadLayoutData(two));
+        Assert.Equal(two, addin.GetLayoutData());
+
+        const string one = "<LAYOUT><WINDOW TYPE=\"WebLink\" X=\"5\" Y=\"15\" WIDTH=\"320\" HEIGHT=\"240\" /></LAYOUT>";
+        Assert.True(addin.LoadLayoutData(one));
+        Assert.Equal(one, addin.GetLayoutData());
+
+        Assert.False(addin.LoadLayoutData("<LAYOUT>"));
+    }
 
     [Fact]
     public void PickedSymbolReachesTheHostOnChannel3() {
