@@ -102,5 +102,32 @@ public class AddinTests {
         Assert.Equal(new[] { (42, LinkerChannel.Channel3, "MSFT") }, received);
     }
 
+    [Fact]
+    public void ConnectionHelperChoosesTheSavedThenTheFirstThenTheBuiltInConnection() {
+        XmlDocument document = new XmlDocument();
+        document.LoadXml("<CONFIG><CONNECTION><SERVER TEXT=\"A\" HOST_NAME=\"127.0.0.1\" PORT=\"9000\" />"
+            + "<SERVER TEXT=\"B\" HTTP_TUNNEL=\"true\" URL=\"http://127.0.0.1:8080/\" /></CONNECTION></CONFIG>");
+        ConfigSettings settings = new ConfigSettings("ConnectionTest");
+        ConnectionHelper helper = new ConnectionHelper(settings, new List<XmlNode> { document.DocumentElement });
+        TcpIpConnectionFactory first = Assert.IsType<TcpIpConnectionFactory>(helper.FindSavedConnection());
+        Assert.Equal(("127.0.0.1", 9000), (first.Host, first.Port));
 
+        helper.SaveConnection("B");
+        Assert.Equal("http://127.0.0.1:8080/", Assert.IsType<HttpConnectionFactory>(helper.FindSavedConnection()).Url);
+
+        helper.SaveConnection("Missing");
+        Assert.Same(first, helper.FindSavedConnection());
+
+        IConnectionFactory builtIn = new ConnectionHelper(settings, new List<XmlNode>()).FindSavedConnection();
+        Assert.Equal("www.scanner-server.example", Assert.IsType<TcpIpConnectionFactory>(builtIn).Host);
+    }
+
+    [Fact]
+    public void DebugLoggingWritesTheNextInitialization() {
+        Initialize(1, ShippedCommon.Replace("ENABLED=\"NO\"", "ENABLED=\"YES\""));
+        new Addin().InitializeAddin(2);
+        string log = File.ReadAllText("messages" + DateTime.Now.ToString("yyyyMMdd") + ".txt");
+        Assert.Matches(@"(?m)^\d\d:\d\d:\d\d\.\d{4}\tLoaded common\.xml file successfully\.\r?$", log);
+        Assert.Matches(@"(?m)^\d\d:\d\d:\d\d\.\d{4}\tLoaded Ixvavo\.xml file successfully\.\r?$", log);
+    }
 }
