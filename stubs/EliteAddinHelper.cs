@@ -15,10 +15,7 @@ namespace EliteAddinHelper {
     }
 
     public enum LinkerChannel {
-        Channel1,
-        Channel2,
-        Channel3,
-        Channel4
+        Channel3
     }
 
     /// <summary>
