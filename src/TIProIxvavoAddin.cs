@@ -94,11 +94,9 @@ namespace TIProIxvavoAddin {
             XmlDocument document = new XmlDocument();
             try {
                 document.LoadXml(data);
-                XmlNode node = document.DocumentElement;
-                _layoutManager.Restore(node, true);
+                _layoutManager.Restore(document.DocumentElement, true);
             }
-            catch (Exception ex) {
-                string s = ex.ToString();
+            catch {
                 return false;
             }
 
@@ -106,9 +104,7 @@ namespace TIProIxvavoAddin {
         }
 
         public string GetLayoutData() {
-            XmlDocument data = _layoutManager.SaveAll();
-            string text = data.InnerXml;
-            return text;
+            return _layoutManager.SaveAll().InnerXml;
         }
 
         /// <summary>
@@ -293,14 +289,11 @@ namespace TIProIxvavoAddin {
         public ConnectionHelper(ConfigSettings userSettings, List<XmlNode> applicationSettings) {
             _userSettings = userSettings;
 
-            XmlNode node;
             IConnectionFactory factory;
             string name;
             // Each CONNECTION child becomes one named factory. A later entry with the same TEXT
             // replaces an earlier one, and entries without TEXT are all keyed as "Primary".
-            foreach (XmlElement element in XmlHelper.Enum(XmlHelper.Node(applicationSettings, "CONNECTION"))) {
-                node = element;
-
+            foreach (XmlElement node in XmlHelper.Enum(XmlHelper.Node(applicationSettings, "CONNECTION"))) {
                 // HTTP_TUNNEL entries use URL, which defaults to null; other entries use HOST_NAME
                 // and PORT, which default to the built-in server on port 8888.
                 if (XmlHelper.Property(node, "HTTP_TUNNEL", false)) {
