@@ -72,7 +72,7 @@ namespace TIProIxvavoAddin {
             // it fills that frame with no border of its own.
             w.TopLevel = false;
             w.FormBorderStyle = FormBorderStyle.None;
-            w.Dock = System.Windows.Forms.DockStyle.Fill;
+            w.Dock = DockStyle.Fill;
 
             w.ConnectionMaster = _connectionMaster;
 
@@ -254,7 +254,7 @@ namespace TIProIxvavoAddin {
                 if (_debugLogging == true) {
                     string datestamp = DateTime.Now.ToString("yyyyMMdd");
                     string filestamp = "messages" + datestamp + ".txt";
-                    using (FileStream stream = new FileStream(filestamp, FileMode.Append, System.IO.FileAccess.Write, System.IO.FileShare.None)) {
+                    using (FileStream stream = new FileStream(filestamp, FileMode.Append, FileAccess.Write, FileShare.None)) {
                         using (StreamWriter writer = new StreamWriter(stream)) {
                             writer.WriteLine(now + "\t" + message);
                         }
