@@ -26,7 +26,7 @@ namespace TIProIxvavoAddin {
         // TI library variables
         static ConnectionMaster _connectionMaster;
         static List<XmlNode> _appConfig;           // configuration, both unified masters, plus application master
-        static string _appNameInternal;          // Used for lossing in mixup
+        static string _appNameInternal;          // Keys the user settings (APP_NAME INTERNAL)
         static ConfigSettings _userConfigSettings;// Any overrides at the user level    
         static ConnectionHelper _connectionHelper;
 
